@@ -99,10 +99,11 @@ namespace TelvoLin.GlobalUserControls
             byte[] serializedData;
             using (System.IO.MemoryStream stream = new System.IO.MemoryStream())
             {
-                range.Save(stream, System.Windows.DataFormats.Xaml);
+                // A XAML package keeps inserted images, which plain XAML drops.
+                range.Save(stream, System.Windows.DataFormats.XamlPackage);
                 serializedData = stream.ToArray();
             }
-            // Base64 of the XAML bytes, so the host can store the content as plain text.
+            // Base64 of the package bytes, so the host can store the content as plain text.
             // LoadXamlStr64 and GetRichTextboxFromXamlStr64 reverse this.
             return System.Convert.ToBase64String(serializedData);
         }
@@ -118,10 +119,13 @@ namespace TelvoLin.GlobalUserControls
             TextRange range = new System.Windows.Documents.TextRange(richTb.Document.ContentStart, richTb.Document.ContentEnd);
             
              byte[] serializedData = System.Convert.FromBase64String(xaml);
+             // A package starts with the zip signature "PK"; content saved as plain XAML still loads.
+             string format = serializedData.Length > 1 && serializedData[0] == 'P' && serializedData[1] == 'K'
+                 ? System.Windows.DataFormats.XamlPackage : System.Windows.DataFormats.Xaml;
             
              using (System.IO.MemoryStream xamlStream = new System.IO.MemoryStream(serializedData))
             {
-                range.Load(xamlStream, System.Windows.DataFormats.Xaml);
+                range.Load(xamlStream, format);
             }
         }
 
@@ -138,10 +142,13 @@ namespace TelvoLin.GlobalUserControls
 
 
              byte[] serializedData = System.Convert.FromBase64String(xamlStr64);
+             // A package starts with the zip signature "PK"; content saved as plain XAML still loads.
+             string format = serializedData.Length > 1 && serializedData[0] == 'P' && serializedData[1] == 'K'
+                 ? System.Windows.DataFormats.XamlPackage : System.Windows.DataFormats.Xaml;
 
              using (System.IO.MemoryStream xamlStream = new System.IO.MemoryStream(serializedData))
              {
-                 range.Load(xamlStream, System.Windows.DataFormats.Xaml);
+                 range.Load(xamlStream, format);
              }
             return rtb;
         }
