@@ -95,9 +95,10 @@ namespace Updater
             XmlSerializer ser = new XmlSerializer(sysParams.GetType());
             // A missing settings file throws here. ReplaceUpdateFiles catches it and reports
             // failure.
-            FileStream stream = new FileStream(sysParametersPath, FileMode.Open, FileAccess.Read);
-            sysParams = (clsSysParameters)ser.Deserialize(stream);
-            stream.Dispose();
+            using (FileStream stream = new FileStream(sysParametersPath, FileMode.Open, FileAccess.Read))
+            {
+                sysParams = (clsSysParameters)ser.Deserialize(stream);
+            }
             return sysParams;
         }
 
@@ -105,10 +106,10 @@ namespace Updater
         {
             XmlSerializer ser = new XmlSerializer(sysParams.GetType());
             // FileMode.Create truncates the existing settings file before it is rewritten.
-            FileStream stream = new FileStream(sysParametersPath, FileMode.Create, FileAccess.Write);
-            ser.Serialize(stream, sysParams);
-            stream.Close();
-            stream.Dispose();
+            using (FileStream stream = new FileStream(sysParametersPath, FileMode.Create, FileAccess.Write))
+            {
+                ser.Serialize(stream, sysParams);
+            }
         }
     }
 
