@@ -119,13 +119,10 @@ namespace TelvoLin.GlobalUserControls
             TextRange range = new System.Windows.Documents.TextRange(richTb.Document.ContentStart, richTb.Document.ContentEnd);
             
              byte[] serializedData = System.Convert.FromBase64String(xaml);
-             // A package starts with the zip signature "PK"; content saved as plain XAML still loads.
-             string format = serializedData.Length > 1 && serializedData[0] == 'P' && serializedData[1] == 'K'
-                 ? System.Windows.DataFormats.XamlPackage : System.Windows.DataFormats.Xaml;
             
              using (System.IO.MemoryStream xamlStream = new System.IO.MemoryStream(serializedData))
             {
-                range.Load(xamlStream, format);
+                range.Load(xamlStream, DataFormatOf(serializedData));
             }
         }
 
@@ -142,15 +139,21 @@ namespace TelvoLin.GlobalUserControls
 
 
              byte[] serializedData = System.Convert.FromBase64String(xamlStr64);
-             // A package starts with the zip signature "PK"; content saved as plain XAML still loads.
-             string format = serializedData.Length > 1 && serializedData[0] == 'P' && serializedData[1] == 'K'
-                 ? System.Windows.DataFormats.XamlPackage : System.Windows.DataFormats.Xaml;
 
              using (System.IO.MemoryStream xamlStream = new System.IO.MemoryStream(serializedData))
              {
-                 range.Load(xamlStream, format);
+                 range.Load(xamlStream, DataFormatOf(serializedData));
              }
             return rtb;
+        }
+
+        /// <summary>
+        /// A package starts with the zip signature "PK"; content saved as plain XAML still loads.
+        /// </summary>
+        private static string DataFormatOf(byte[] serializedData)
+        {
+            return serializedData.Length > 1 && serializedData[0] == 'P' && serializedData[1] == 'K'
+                ? System.Windows.DataFormats.XamlPackage : System.Windows.DataFormats.Xaml;
         }
 
         private void btnInsertImage_Click(object sender, RoutedEventArgs e)
