@@ -105,11 +105,14 @@ namespace Updater
         public void SaveSysParameters()
         {
             XmlSerializer ser = new XmlSerializer(sysParams.GetType());
-            // FileMode.Create truncates the existing settings file before it is rewritten.
-            using (FileStream stream = new FileStream(sysParametersPath, FileMode.Create, FileAccess.Write))
+            // The settings are written to a temporary file first and replace the old file only
+            // once fully written, so a failed write leaves the old settings file whole.
+            string tempPath = sysParametersPath + ".tmp";
+            using (FileStream stream = new FileStream(tempPath, FileMode.Create, FileAccess.Write))
             {
                 ser.Serialize(stream, sysParams);
             }
+            File.Replace(tempPath, sysParametersPath, null);
         }
     }
 
