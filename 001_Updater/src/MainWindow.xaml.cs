@@ -26,16 +26,15 @@ namespace Updater
         {
             timer = new DispatcherTimer();
             timer.Interval = TimeSpan.FromMilliseconds(2000);
-            timer.Tick += timer_Tick1;
+            timer.Tick += timer_TickRunUpdate;
             timer.Start();
         }
 
-        void timer_Tick1(object sender, EventArgs e)
+        void timer_TickRunUpdate(object sender, EventArgs e)
         {
             // The timer is stopped first so a long copy cannot trigger this handler again.
             timer.Stop();
-            bool updateResult = ReplaceUpdateFiles();
-            if (updateResult)
+            if (ReplaceUpdateFiles())
             {
                 tbxUpdate.Text = "Update To Version " + sysParams.CurrentUpdateVersionNumber + "  Finished";
             }
@@ -46,12 +45,12 @@ namespace Updater
             updateProgress.Visibility = Visibility.Hidden;
             // The same timer is reused. Swapping the handler makes the next tick close the window,
             // so the result stays visible for another 2 seconds.
-            timer.Tick -= timer_Tick1;
-            timer.Tick += timer_Tick2;
+            timer.Tick -= timer_TickRunUpdate;
+            timer.Tick += timer_TickClose;
             timer.Start();
         }
 
-        void timer_Tick2(object sender, EventArgs e)
+        void timer_TickClose(object sender, EventArgs e)
         {
             this.Close();
         }
