@@ -27,7 +27,7 @@ namespace TelvoLin.GlobalUserControls
             if (e.RemovedItems.Count > 0 && richTb.Selection != null)
             {
                 double fontSize;
-                if (System.Double.TryParse(cmbFontSize.SelectedItem.ToString(), out fontSize))
+                if (double.TryParse(cmbFontSize.SelectedItem.ToString(), out fontSize))
                 {
                     richTb.Selection.ApplyPropertyValue(RichTextBox.FontSizeProperty,
                                                         fontSize);
@@ -89,7 +89,7 @@ namespace TelvoLin.GlobalUserControls
 
         public string GetXaMLStr64()
         {
-            TextRange range = new System.Windows.Documents.TextRange(richTb.Document.ContentStart, richTb.Document.ContentEnd);
+            TextRange range = new TextRange(richTb.Document.ContentStart, richTb.Document.ContentEnd);
 
 
             // A range with no text gives an empty string, which LoadXamlStr64 and
@@ -100,12 +100,12 @@ namespace TelvoLin.GlobalUserControls
             using (System.IO.MemoryStream stream = new System.IO.MemoryStream())
             {
                 // A XAML package keeps inserted images, which plain XAML drops.
-                range.Save(stream, System.Windows.DataFormats.XamlPackage);
+                range.Save(stream, DataFormats.XamlPackage);
                 serializedData = stream.ToArray();
             }
             // Base64 of the package bytes, so the host can store the content as plain text.
             // LoadXamlStr64 and GetRichTextboxFromXamlStr64 reverse this.
-            return System.Convert.ToBase64String(serializedData);
+            return Convert.ToBase64String(serializedData);
         }
 
         /// <summary>
@@ -116,9 +116,9 @@ namespace TelvoLin.GlobalUserControls
         {
             if (string.IsNullOrEmpty(xaml))
                 return;
-            TextRange range = new System.Windows.Documents.TextRange(richTb.Document.ContentStart, richTb.Document.ContentEnd);
+            TextRange range = new TextRange(richTb.Document.ContentStart, richTb.Document.ContentEnd);
             
-             byte[] serializedData = System.Convert.FromBase64String(xaml);
+             byte[] serializedData = Convert.FromBase64String(xaml);
             
              using (System.IO.MemoryStream xamlStream = new System.IO.MemoryStream(serializedData))
             {
@@ -135,10 +135,10 @@ namespace TelvoLin.GlobalUserControls
                 return new RichTextBox();
             
             RichTextBox rtb=new RichTextBox();
-            TextRange range = new System.Windows.Documents.TextRange(rtb.Document.ContentStart, rtb.Document.ContentEnd);
+            TextRange range = new TextRange(rtb.Document.ContentStart, rtb.Document.ContentEnd);
 
 
-             byte[] serializedData = System.Convert.FromBase64String(xamlStr64);
+             byte[] serializedData = Convert.FromBase64String(xamlStr64);
 
              using (System.IO.MemoryStream xamlStream = new System.IO.MemoryStream(serializedData))
              {
@@ -153,7 +153,7 @@ namespace TelvoLin.GlobalUserControls
         private static string DataFormatOf(byte[] serializedData)
         {
             return serializedData.Length > 1 && serializedData[0] == 'P' && serializedData[1] == 'K'
-                ? System.Windows.DataFormats.XamlPackage : System.Windows.DataFormats.Xaml;
+                ? DataFormats.XamlPackage : DataFormats.Xaml;
         }
 
         private void btnInsertImage_Click(object sender, RoutedEventArgs e)
